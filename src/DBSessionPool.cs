@@ -256,7 +256,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl {
 		                // and entity mode. It copies the parent's flush mode so both flush at the
 		                // same points.
 		                ISession parentSession = GetSession(parent);
-		                session = parentSession.GetSession(parentSession.ActiveEntityMode);
+		                session = parentSession.GetSession(NHibernate.EntityMode.Poco);
 			            session.FlushMode = parentSession.FlushMode; 
                     }
                     else {
@@ -275,10 +275,10 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl {
                             }
                         }
                         if (interceptor == null) {
-                            session = _sessionFactory.OpenSession(rawConnection);
+                            session = _sessionFactory.OpenSession((System.Data.Common.DbConnection)rawConnection);
                         }
                         else {
-                            session = _sessionFactory.OpenSession(rawConnection, interceptor);//interceptor instance MUST BE IProviderInterceptor
+                            session = _sessionFactory.OpenSession((System.Data.Common.DbConnection)rawConnection, interceptor);//interceptor instance MUST BE IProviderInterceptor
                         }
                         // Commit flush mode means changes reach the database only on transaction
                         // commit or an explicit Flush call.
@@ -390,6 +390,8 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl {
 					    Log.Debug("Closing nHibernate session: {0}", session.GetHashCode());
 					    session.ChildSessions.ForEach((DBSession childSession) => {
 						    Log.Debug(" - child session: {0}", childSession.GetHashCode());
+						    ISession childISession = GetSession(childSession);
+						    if (childISession != null) { if (performFlush) { childISession.Flush(); } childISession.Dispose(); }
 					    });
 					    s.Close();
 					    s.Dispose();
@@ -501,7 +503,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl {
                             connection = Pool.Get();
                             session.DBConnection = connection;
                             ISession s = GetSession(session);
-                            s.Reconnect( Pool.GetConnection( connection ) );
+                            s.Reconnect( (System.Data.Common.DbConnection)Pool.GetConnection( connection ) );
 
                             if (EnableSecurityCredentials && !DBConnectionType.Session.Equals(Type)) {
                                 // Credentials are set when the connection has no recorded
@@ -796,7 +798,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl {
                             Log.Debug("Enlisting Transaction for SetCredential command");
                         }
                         NHibernate.ITransaction tx = TransactionManager.Instance(SessionManager.Instance()).GetTransaction(transaction);
-                        tx.Enlist(command);
+                        tx.Enlist((System.Data.Common.DbCommand)command);
                     }
 
                     command.CommandType = CommandType.StoredProcedure;
@@ -855,7 +857,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl {
                             Log.Debug("Enlisting Transaction for DropCredential command");
                         }
                         NHibernate.ITransaction tx = TransactionManager.Instance(SessionManager.Instance()).GetTransaction(transaction);
-                        tx.Enlist(command);
+                        tx.Enlist((System.Data.Common.DbCommand)command);
                     }
                     string storedProc = DatabaseDialectHelper.NormalizeStoredProcedureOrFunctionName(DataAccessConstants.DropSecurityContextStoredProcedure);
 

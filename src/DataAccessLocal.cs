@@ -3,12 +3,14 @@ using System.Data;
 using System.Data.Odbc;
 using System.Collections;
 using System.Collections.Generic;
+using System.Diagnostics;
 
 using TrackIt.Framework.Component;
 using TrackIt.Framework.ErrorHandling;
 
 using TrackIt.Utility.Common;
 using TrackIt.Utility.Filter;
+using Logging = TrackIt.Utility.Common.Logging;
 
 using TrackIt.Core.Credential;
 using TrackIt.Core.Configuration;

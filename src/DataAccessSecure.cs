@@ -12,8 +12,6 @@ using NHibernate.Proxy;
 
 using TrackIt.Core.Credential;
 using TrackIt.Core.DataAccess;
-using TrackIt.Core.DataAccess.DataAccess.ODBC;
-using TrackIt.Core.Configuration.BLO;
 using TrackIt.Framework.Component;
 using TrackIt.Framework.ErrorHandling;
 using TrackIt.Utility.Common;

@@ -21,7 +21,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
 	/// This class is based on the NHibernate TableGenerator class. It keeps the next id value
 	/// of each table in one row of a shared id table.
 	/// </summary>
-    public class IdGenerator : IPersistentIdentifierGenerator
+    public class IdGenerator : IPersistentIdentifierGenerator, IConfigurable
 	{
 		public const string NextValueColumn = "nextvaluecolumn";
 		public const string TableColumn = "tablecolumn";
@@ -186,6 +186,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
                 sessionManager.ReturnConnection(DBConnectionType.MAIN, dbConnection);
             }
         }
+        public virtual System.Threading.Tasks.Task<object> GenerateAsync(ISessionImplementor session, object obj, System.Threading.CancellationToken cancellationToken) => System.Threading.Tasks.Task.FromResult(Generate(session, obj));
         #endregion
 
         #region ITableSupport Members

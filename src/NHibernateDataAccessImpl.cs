@@ -3191,7 +3191,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
 			var xtn = _transactionManager.GetTransaction(session.CurrentTransaction);
 			if (xtn != null)
 			{
-				xtn.Enlist(cmd);
+				xtn.Enlist((System.Data.Common.DbCommand)cmd);
 			}
 			return cmd;
 		}
@@ -3627,6 +3627,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
 				_isSessionManagerInitialized = false;
 
 				_transactionManager = TransactionManager.Instance(_sessionManager);
+				DBSession.Implementation = this;
 			}
 			catch (Exception e)
 			{

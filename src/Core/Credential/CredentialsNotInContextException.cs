@@ -1,0 +1,15 @@
+using TrackIt.Framework.ErrorHandling;
+
+namespace TrackIt.Core.Credential
+{
+    /// <summary>
+    /// The current thread has no credentials stored.
+    /// </summary>
+    public class CredentialsNotInContextException : BaseException
+    {
+        public CredentialsNotInContextException(ErrorCode code)
+            : base(code)
+        {
+        }
+    }
+}

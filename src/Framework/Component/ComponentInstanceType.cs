@@ -1,0 +1,10 @@
+namespace TrackIt.Framework.Component
+{
+    /// <summary>
+    /// Where a component instance runs.
+    /// </summary>
+    public enum ComponentInstanceType
+    {
+        Local
+    }
+}
