@@ -381,7 +381,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl {
 					    Log.Debug("Closing DBSession: {0}", session.GetHashCode());
 				    }
 				    if (performFlush) {
-					    Flush(session);
+					    s.Flush();
 				    }
                     
 				    // Children share the parent's NHibernate connection, so only the main session

@@ -152,10 +152,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
                     throw new DBSessionException((ErrorCode)TrackIt.Core.DataAccess.DataAccessErrorCode.DBSessionWasClosedError);
                 }
                 returnObject = session.Save(o);
-                // SetDBSession is applied to the value Save returns, which is the generated
-                // identifier, not the entity. The entity itself keeps whatever session field it
-                // had before.
-                SetDBSession(returnObject,s);
+                SetDBSession(o,s);
             }
             catch (HibernateException e)
             {
@@ -419,10 +416,11 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
                 {
                     throw new DBSessionException((ErrorCode)TrackIt.Core.DataAccess.DataAccessErrorCode.DBSessionWasClosedError);
                 }
-                // Load can return an uninitialised proxy. An id that does not exist may then
-                // surface as ObjectNotFoundException only when the object is first touched, such
-                // as in the lock check below.
+                // Load can return an uninitialised proxy; it is initialised here, so an id that
+                // does not exist ends in ObjectNotFoundException and the object stays usable once
+                // the session is closed.
                 retrievedObject = session.Load(type, id);
+                NHibernateUtil.Initialize(retrievedObject);
                 SetDBSession(retrievedObject,s);
                 // A null lock identifier means a plain load with no locking.
                 if (lockIdentifier != null)

@@ -6,3 +6,14 @@ insert into TI_IdGenerator (TableName, NextIdValue) values ('TESTITEM', 0)
 GO
 insert into TI_IdGenerator (TableName, NextIdValue) values ('TESTNOTE', 0)
 GO
+-- QueryTests: rows matching @Pattern, their count (Out), @Total plus the count (InOut), and 100 plus the count (Return).
+CREATE PROCEDURE QueryTestsItems
+    @Pattern nvarchar(100),
+    @Count int OUTPUT,
+    @Total int OUTPUT
+AS
+    SELECT Name, Amount FROM TestItem WHERE Name LIKE @Pattern ORDER BY Amount;
+    SELECT @Count = COUNT(*) FROM TestItem WHERE Name LIKE @Pattern;
+    SET @Total = @Total + @Count;
+    RETURN 100 + @Count;
+GO
