@@ -581,6 +581,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
                 // Runs even when closing throws, so a failing connection never stays in the
                 // wrapper list.
                 _dbConnectionWrappers.Remove(dbConnection);
+                _connectionCanBeObtained = true;
             }
         }
 
