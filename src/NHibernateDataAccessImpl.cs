@@ -2753,6 +2753,8 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
 		{
 			if (synchronizeWithServer)
 			{
+				// Starting the session manager registers the pool SetupTimeConversion borrows from.
+				_ = SessionManager;
 				SetupTimeConversion();
 			}
 			// The stored value is the local time shifted by the offset measured in
@@ -2777,6 +2779,8 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
         {
 			if (synchronizeWithServer)
 			{
+				// Starting the session manager registers the pool SetupTimeConversion borrows from.
+				_ = SessionManager;
 				SetupTimeConversion();
 			}
 			// This is the inverse of ToStoredDateTime: the offset is subtracted from the stored
