@@ -1,13 +1,13 @@
 namespace TrackIt.Utility.Filter
 {
-    /// <summary>Both filters hold.</summary>
-    public class AndParameter : FilterParameter
+    /// <summary>A filter joining two filters.</summary>
+    public abstract class BinaryParameter : FilterParameter
     {
         private readonly FilterParameter _parameter1;
         private readonly FilterParameter _parameter2;
 
-        public AndParameter(FilterParameter parameter1, FilterParameter parameter2)
-            : base(ParameterType.And, (string)null)
+        protected BinaryParameter(ParameterType type, FilterParameter parameter1, FilterParameter parameter2)
+            : base(type, (string)null)
         {
             _parameter1 = parameter1;
             _parameter2 = parameter2;
@@ -24,27 +24,21 @@ namespace TrackIt.Utility.Filter
         }
     }
 
-    /// <summary>Either filter holds.</summary>
-    public class OrParameter : FilterParameter
+    /// <summary>Both filters hold.</summary>
+    public class AndParameter : BinaryParameter
     {
-        private readonly FilterParameter _parameter1;
-        private readonly FilterParameter _parameter2;
+        public AndParameter(FilterParameter parameter1, FilterParameter parameter2)
+            : base(ParameterType.And, parameter1, parameter2)
+        {
+        }
+    }
 
+    /// <summary>Either filter holds.</summary>
+    public class OrParameter : BinaryParameter
+    {
         public OrParameter(FilterParameter parameter1, FilterParameter parameter2)
-            : base(ParameterType.Or, (string)null)
+            : base(ParameterType.Or, parameter1, parameter2)
         {
-            _parameter1 = parameter1;
-            _parameter2 = parameter2;
-        }
-
-        public FilterParameter Parameter1
-        {
-            get { return _parameter1; }
-        }
-
-        public FilterParameter Parameter2
-        {
-            get { return _parameter2; }
         }
     }
 

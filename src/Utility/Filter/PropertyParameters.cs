@@ -1,12 +1,12 @@
 namespace TrackIt.Utility.Filter
 {
-    /// <summary>The property equals another property of the same object.</summary>
-    public class EqualPropertyParameter : FilterParameter
+    /// <summary>A filter comparing the property with another property of the same object.</summary>
+    public abstract class PropertyComparisonParameter : FilterParameter
     {
         private readonly string _otherPropertyName;
 
-        public EqualPropertyParameter(string propertyName, string otherPropertyName)
-            : base(ParameterType.EqualProperty, propertyName)
+        protected PropertyComparisonParameter(ParameterType type, string propertyName, string otherPropertyName)
+            : base(type, propertyName)
         {
             _otherPropertyName = otherPropertyName;
         }
@@ -14,40 +14,33 @@ namespace TrackIt.Utility.Filter
         public string OtherPropertyName
         {
             get { return _otherPropertyName; }
+        }
+    }
+
+    /// <summary>The property equals another property of the same object.</summary>
+    public class EqualPropertyParameter : PropertyComparisonParameter
+    {
+        public EqualPropertyParameter(string propertyName, string otherPropertyName)
+            : base(ParameterType.EqualProperty, propertyName, otherPropertyName)
+        {
         }
     }
 
     /// <summary>The property is less than another property of the same object.</summary>
-    public class LessThanPropertyParameter : FilterParameter
+    public class LessThanPropertyParameter : PropertyComparisonParameter
     {
-        private readonly string _otherPropertyName;
-
         public LessThanPropertyParameter(string propertyName, string otherPropertyName)
-            : base(ParameterType.LessThanProperty, propertyName)
+            : base(ParameterType.LessThanProperty, propertyName, otherPropertyName)
         {
-            _otherPropertyName = otherPropertyName;
-        }
-
-        public string OtherPropertyName
-        {
-            get { return _otherPropertyName; }
         }
     }
 
     /// <summary>The property is less than or equal to another property of the same object.</summary>
-    public class LessThanEqualPropertyParameter : FilterParameter
+    public class LessThanEqualPropertyParameter : PropertyComparisonParameter
     {
-        private readonly string _otherPropertyName;
-
         public LessThanEqualPropertyParameter(string propertyName, string otherPropertyName)
-            : base(ParameterType.LessThanEqualProperty, propertyName)
+            : base(ParameterType.LessThanEqualProperty, propertyName, otherPropertyName)
         {
-            _otherPropertyName = otherPropertyName;
-        }
-
-        public string OtherPropertyName
-        {
-            get { return _otherPropertyName; }
         }
     }
 }

@@ -1,12 +1,12 @@
 namespace TrackIt.Utility.Filter
 {
-    /// <summary>The property equals Value.</summary>
-    public class EqualParameter : FilterParameter
+    /// <summary>A filter comparing the property with a value.</summary>
+    public abstract class ValueParameter : FilterParameter
     {
         private readonly object _value;
 
-        public EqualParameter(string propertyName, object value)
-            : base(ParameterType.Equal, propertyName)
+        protected ValueParameter(ParameterType type, string propertyName, object value)
+            : base(type, propertyName)
         {
             _value = value;
         }
@@ -14,108 +14,69 @@ namespace TrackIt.Utility.Filter
         public object Value
         {
             get { return _value; }
+        }
+    }
+
+    /// <summary>The property equals Value.</summary>
+    public class EqualParameter : ValueParameter
+    {
+        public EqualParameter(string propertyName, object value)
+            : base(ParameterType.Equal, propertyName, value)
+        {
         }
     }
 
     /// <summary>The property is greater than Value.</summary>
-    public class GreaterThanParameter : FilterParameter
+    public class GreaterThanParameter : ValueParameter
     {
-        private readonly object _value;
-
         public GreaterThanParameter(string propertyName, object value)
-            : base(ParameterType.GreaterThan, propertyName)
+            : base(ParameterType.GreaterThan, propertyName, value)
         {
-            _value = value;
-        }
-
-        public object Value
-        {
-            get { return _value; }
         }
     }
 
     /// <summary>The property is greater than or equal to Value.</summary>
-    public class GreaterThanEqualParameter : FilterParameter
+    public class GreaterThanEqualParameter : ValueParameter
     {
-        private readonly object _value;
-
         public GreaterThanEqualParameter(string propertyName, object value)
-            : base(ParameterType.GreaterThanEqual, propertyName)
+            : base(ParameterType.GreaterThanEqual, propertyName, value)
         {
-            _value = value;
-        }
-
-        public object Value
-        {
-            get { return _value; }
         }
     }
 
     /// <summary>The property is less than Value.</summary>
-    public class LessThanParameter : FilterParameter
+    public class LessThanParameter : ValueParameter
     {
-        private readonly object _value;
-
         public LessThanParameter(string propertyName, object value)
-            : base(ParameterType.LessThan, propertyName)
+            : base(ParameterType.LessThan, propertyName, value)
         {
-            _value = value;
-        }
-
-        public object Value
-        {
-            get { return _value; }
         }
     }
 
     /// <summary>The property is less than or equal to Value.</summary>
-    public class LessThanEqualParameter : FilterParameter
+    public class LessThanEqualParameter : ValueParameter
     {
-        private readonly object _value;
-
         public LessThanEqualParameter(string propertyName, object value)
-            : base(ParameterType.LessThanEqual, propertyName)
+            : base(ParameterType.LessThanEqual, propertyName, value)
         {
-            _value = value;
-        }
-
-        public object Value
-        {
-            get { return _value; }
         }
     }
 
     /// <summary>The property matches the LIKE pattern Value.</summary>
-    public class LikeParameter : FilterParameter
+    public class LikeParameter : ValueParameter
     {
-        private readonly object _value;
-
         public LikeParameter(string propertyName, object value)
-            : base(ParameterType.Like, propertyName)
+            : base(ParameterType.Like, propertyName, value)
         {
-            _value = value;
-        }
-
-        public object Value
-        {
-            get { return _value; }
         }
     }
 
     /// <summary>The property matches the LIKE pattern, ignoring case Value.</summary>
-    public class InsensitiveLikeParameter : FilterParameter
+    public class InsensitiveLikeParameter : ValueParameter
     {
-        private readonly object _value;
-
         public InsensitiveLikeParameter(string propertyName, object value)
-            : base(ParameterType.InsensitiveLike, propertyName)
+            : base(ParameterType.InsensitiveLike, propertyName, value)
         {
-            _value = value;
-        }
-
-        public object Value
-        {
-            get { return _value; }
         }
     }
 }
