@@ -79,6 +79,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl {
         private ArrayList _sessionWrappers = ArrayList.Synchronized(new ArrayList());
 
         private object _sessionsManagementLock = new object();
+        private object _poolCreationLock = new object();
 
         private string _blockMode;
         private long _timeoutInterval = -1;
@@ -132,23 +133,26 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl {
                 
                 // The connection pool is built once, on first use, from the settings held at that
                 // moment; later property changes do not reach it. A block mode other than
-                // "Blocking" or "NonBlocking" leaves the pool's default.
-                if (_connectionPool == null){
-                    _connectionPool = new GrowableDBConnectionPool();
-                    _connectionPool.ConnectionString = _connectionString;
-                    _connectionPool.TimeoutInterval = _timeoutInterval;
-                    _connectionPool.Type = _type;
-                    _connectionPool.Capacity = _capacity;
-                    _connectionPool.Dialect = _dialect;
+                // "Blocking" or "NonBlocking" leaves the pool's default. It is built under its
+                // own lock, so threads opening their first sessions share one pool.
+                lock (_poolCreationLock) {
+                    if (_connectionPool == null){
+                        _connectionPool = new GrowableDBConnectionPool();
+                        _connectionPool.ConnectionString = _connectionString;
+                        _connectionPool.TimeoutInterval = _timeoutInterval;
+                        _connectionPool.Type = _type;
+                        _connectionPool.Capacity = _capacity;
+                        _connectionPool.Dialect = _dialect;
 
-                    if (("Blocking").Equals(_blockMode)){
-                        _connectionPool.BlockMode = BlockMode.Blocking;
+                        if (("Blocking").Equals(_blockMode)){
+                            _connectionPool.BlockMode = BlockMode.Blocking;
+                        }
+                        else if (("NonBlocking").Equals(_blockMode)){
+                            _connectionPool.BlockMode = BlockMode.NonBlocking;
+                        }
                     }
-                    else if (("NonBlocking").Equals(_blockMode)){
-                        _connectionPool.BlockMode = BlockMode.NonBlocking;
-                    }
+                    return _connectionPool;
                 }
-                return _connectionPool;
             }
         }
 
@@ -197,11 +201,13 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl {
         public int UnusedDBSessionsCount {
             get { 
                 int i = 0;
-                foreach( DBSession session in _sessionWrappers) {
-                    if( !session.InUse ) {
-                        i++;
+                lock (_sessionWrappers.SyncRoot) {
+                    foreach( DBSession session in _sessionWrappers) {
+                        if( !session.InUse ) {
+                            i++;
+                        }
                     }
-                } 
+                }
                 return i;
             }
         }
@@ -551,6 +557,13 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl {
                     Log.Error(e);
                     if (connection != null)
                     {
+                        // The session lets go of the connection before it goes back, so a later
+                        // Connect or CloseSession never uses or returns it a second time.
+                        ISession s = GetSession(session);
+                        if (s != null && s.IsConnected) {
+                            s.Disconnect();
+                        }
+                        session.DBConnection = null;
                         Pool.Return(connection);
                     }
                     throw;
@@ -747,9 +760,12 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl {
         public override DBSession GetSession(string key) {
             if (_sessions.ContainsKey(key) == false)
                 return null;
-            foreach (DBSession session in _sessionWrappers) {
-                if (session.SessionKey == key)
-                    return session;
+            // The list is read under its own lock, which its Add and Remove also take.
+            lock (_sessionWrappers.SyncRoot) {
+                foreach (DBSession session in _sessionWrappers) {
+                    if (session.SessionKey == key)
+                        return session;
+                }
             }
             return null;
         }

@@ -100,10 +100,9 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
         /// </summary>
         public override InstanceInformation GetInstanceInformation()
         {
-            // The first instance to call this fixes the cached information for the whole process,
-            // including ImplementationClassName, which is null if no implementation instance has
-            // been created yet.
-            if (InstanceInfo == null)
+            // The cached information holds for the whole process once an implementation instance
+            // has given it its ImplementationClassName; until then it is built again.
+            if (InstanceInfo == null || InstanceInfo.ImplementationClassName == null)
             {
                 // The version passed in comes from whichever instance made the first call, since
                 // InstanceInfo is static but the version cache is per instance.
@@ -4338,15 +4337,11 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
         /// </summary>
         private NHibernateDataAccessImpl GetImplementationInstance()
         {
-            // Both locals start unset on purpose: innerInstance stays null unless this call is the
-            // one that ran the singleton set-up, and strategyType stays Undefined on every call
-            // after the first initialization, so only the first instance gets the configured
-            // strategy type stamped on it.
+            // innerInstance stays null unless this call is the one that ran the singleton set-up.
+            // Every returned instance gets the configured strategy type stamped on it.
             NHibernateDataAccessImpl innerInstance = null;
-            // The configuration lookup that fills this runs only inside the first locked
-            // initialization; later calls keep Undefined and assign it to the returned instance.
             InstanceCreationStrategyType strategyType
-                = InstanceCreationStrategyType.Undefined;
+                = ConfigurationManager.DeploymentSpec.InstanceCreationStrategy;
 
             // Perform lazy initialization of our Component Creation Strategy.
             if (!IsCreationStrategyInitialized)

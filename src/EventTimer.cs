@@ -18,7 +18,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
         /// When the timer has expired it will set the state of this flag to
         /// true
         /// </summary>
-        private bool _isExpired;
+        private volatile bool _isExpired;
 
         /// <summary>
         /// The time interval

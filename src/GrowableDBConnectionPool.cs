@@ -222,9 +222,9 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
         {
             DBConnection dbConnection = null;
             
-            // A custom connection string bypasses the pool entirely. It takes no lock, applies no
-            // capacity check and ignores the block mode. The connection is marked one-time so
-            // Return closes it instead of reusing it.
+            // A custom connection string bypasses the pool. It applies no capacity check and
+            // ignores the block mode, and takes the lock only to add its wrapper. The connection
+            // is marked one-time so Return closes it instead of reusing it.
             if (connectionString != null)
             {
                 int id = CreateNewConnection(connectionString);
@@ -234,7 +234,10 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
                 dbConnection.TimeoutInterval = _timeoutInterval;
                 dbConnection.OneTimeUse = true;
                 dbConnection.ConnectionString = connectionString;
-                _dbConnectionWrappers.Add(dbConnection);
+                lock (_connectionManagementLock)
+                {
+                    _dbConnectionWrappers.Add(dbConnection);
+                }
                 if (GeneralConfigurationInfo.EmitConnectionDebuggingInfo)
                 {
                     // The debug SELECT only labels the connection in server-side traces. Any
@@ -297,10 +300,10 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
                                 if (DBConnection.InUse == false)
                                 {
                                     IDbConnection actualDBConnection = _connections[DBConnection.Connection] as IDbConnection;
-                                    // An idle wrapper whose connection is no longer Open is
-                                    // dropped rather than handed out. A wrapper whose id is
-                                    // missing from _connections (null) is still reused.
-                                    if (actualDBConnection != null && actualDBConnection.State != ConnectionState.Open)
+                                    // An idle wrapper whose connection is no longer Open, or
+                                    // whose id is missing from _connections, is dropped rather
+                                    // than handed out.
+                                    if (actualDBConnection == null || actualDBConnection.State != ConnectionState.Open)
                                     {
                                         // remove this closed connection from the list and try again
                                         closedConnections.Add(DBConnection);
@@ -319,8 +322,10 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
                             foreach (var closedDBConnection in closedConnections)
                             {
                                 // Removal happens after the scan, because the foreach cannot
-                                // modify _dbConnectionWrappers while it enumerates it. The closed
-                                // IDbConnection is only dropped from the table, never disposed.
+                                // modify _dbConnectionWrappers while it enumerates it. Its idle
+                                // timer is stopped and the closed IDbConnection disposed.
+                                closedDBConnection.StopExpirationTimer();
+                                (_connections[closedDBConnection.Connection] as IDbConnection)?.Dispose();
                                 _connections.Remove(closedDBConnection.Connection);
                                 _dbConnectionWrappers.Remove(closedDBConnection);
                             }
@@ -354,14 +359,16 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
                             }
                             else
                             {
-                                // Create new connection                                
-                                if (_dbConnectionWrappers.Count == Capacity)
+                                // Create new connection, unless the pool is full: then a
+                                // blocking caller waits for a returned connection.
+                                if (_dbConnectionWrappers.Count >= Capacity)
                                 {
                                     if (!BlockMode.Blocking.Equals(blockMode))
                                     {
                                         if (Log.IsDebugLoggingEnabled) Log.Debug("Pool is at maximum capacity - Cannot create new connection and BlockMode is NonBlocking");
                                         throw new DBConnectionUnavailableException(DataAccessErrorCode.ConnectionPoolFullError);
                                     }
+                                    continue;
                                 }                                
 
                                 // DBConnectionFactory opens the new connection before it is
@@ -396,9 +403,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
                                     }
                                 }
                                 
-                                // The equality test misses a count already above Capacity. In that
-                                // case the flag is left as computed earlier.
-                                if (_dbConnectionWrappers.Count == Capacity)
+                                if (_dbConnectionWrappers.Count >= Capacity)
                                 {
                                     // Max capacity reached.
                                     _connectionCanBeObtained = false;
@@ -500,7 +505,8 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
             {
                 DBConnection dbConnection = eventObject as DBConnection;
                 dbConnection.StopExpirationTimer();
-                if (ConnectionsCount > _minimumCapacity)
+                // A connection taken again while this handler waited for the lock stays.
+                if (ConnectionsCount > _minimumCapacity && !dbConnection.InUse)
                 {
                     if (Log.IsInfoLoggingEnabled)
                     {
@@ -510,7 +516,6 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
                             dbConnection.TimeoutInterval,
                             dbConnection.Connection);
                     }
-                    // The expired connection is closed and removed without checking InUse.
                     CloseConnection(dbConnection.Connection);
                     _dbConnectionWrappers.Remove(dbConnection);
                 }
@@ -579,9 +584,12 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
             finally
             {
                 // Runs even when closing throws, so a failing connection never stays in the
-                // wrapper list.
-                _dbConnectionWrappers.Remove(dbConnection);
-                _connectionCanBeObtained = true;
+                // wrapper list. The lock keeps the removal out of a Get's scan of the list.
+                lock (_connectionManagementLock)
+                {
+                    _dbConnectionWrappers.Remove(dbConnection);
+                    _connectionCanBeObtained = true;
+                }
             }
         }
 

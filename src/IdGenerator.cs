@@ -90,12 +90,12 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
             // This is a separate pooled connection, so the counter commit does not depend on the
             // caller's transaction.
             IDbConnection connection = sessionManager.GetConnection(DBConnectionType.MAIN, dbConnection.Connection);
+            IDbTransaction transaction = null;
 
             try
             {
                 int currentID;
                 int result;
-                IDbTransaction transaction = null;
 
                 // Use a different separate connection instead of session.Connection so that
                 // we do not interfere with any of the caller's transactions.
@@ -167,8 +167,8 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
                     }
                 } while (result == 0);
 
-                // If an exception is thrown before this commit, the transaction is neither
-                // committed nor rolled back here.
+                // If an exception is thrown before this commit, disposing the transaction below
+                // rolls it back before the connection goes back to the pool.
                 transaction.Commit();
 
                 if (log.IsDebugEnabled)
@@ -183,6 +183,10 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
             finally
             {
                 // Don't forget to release the persistent connection.
+                if (transaction != null)
+                {
+                    transaction.Dispose();
+                }
                 sessionManager.ReturnConnection(DBConnectionType.MAIN, dbConnection);
             }
         }
@@ -192,17 +196,17 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
         #region ITableSupport Members
         public string[] SqlCreateStrings(Dialect dialect)
         {
-            // These statements use the per-table key as the table name, with a single column that
-            // starts at 1.
+            // The id table, shared by every generator, is created once; each generator adds the
+            // row of its key, which starts at 1.
             return new string[]{
-                             "create table " + tableName +" ( " + nextValueColumnName + " " + dialect.GetTypeName(SqlTypeFactory.Int32) + " )", 
-                             "insert into " + tableName + " values ( 1 )" 
+                             "if object_id(N'" + idTableName + "', N'U') is null create table " + idTableName + " ( " + tableColumnName + " " + dialect.GetTypeName(SqlTypeFactory.GetString(128)) + " not null primary key, " + nextValueColumnName + " " + dialect.GetTypeName(SqlTypeFactory.Int32) + " not null )", 
+                             "insert into " + idTableName + " ( " + tableColumnName + ", " + nextValueColumnName + " ) values ( '" + tableName.Replace("'", "''") + "', 1 )" 
                          };
         }
 
         public string[] SqlDropString(Dialect dialect)
         {
-            return new string[] { dialect.GetDropTableString(tableName) };
+            return new string[] { dialect.GetDropTableString(idTableName) };
         }
         #endregion
 

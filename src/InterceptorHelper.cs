@@ -15,11 +15,9 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl {
             if (!_interceptorClassInitialized) {
                 lock (_interceptorCreationLock) {
                     if (!_interceptorClassInitialized) {
-                        // The flag is set before the lookup, so if resolving the type throws,
-                        // later calls skip the lookup and return the default interceptor instead
-                        // of retrying.
-                        _interceptorClassInitialized = true;
-
+                        // The flag is set once the lookup has ended, so calls arriving meanwhile
+                        // wait for the configured type; if resolving it throws, later calls skip
+                        // the lookup and return the default interceptor instead of retrying.
                         try {
                             string interceptorClassName = null;
                             interceptorClassName = ConfigurationManager.DeploymentSpec.InterceptorClass;
@@ -38,6 +36,8 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl {
                             throw;
                         } catch (Exception ex) {
                             throw new DataAccessException(ex, ErrorCode.ComponentInitializationError, "Service Interceptor");
+                        } finally {
+                            _interceptorClassInitialized = true;
                         }
                     }
                 }

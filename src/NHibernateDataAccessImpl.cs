@@ -2196,12 +2196,15 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
                 // The next id is the stored value plus one, and that value is written back and
                 // returned. For example, a stored 41 yields 42, and 42 is stored.
                 Int32 nextIdValue = ExecuteSQLQuery(session, nextIdSQL, nhSession => nhSession.CreateSQLQuery(nextIdSQL).SetString("tableName", tableIdentifier).UniqueResult<Int32>()) + 1;
-                var updateIdSql = UpdateNextIdentifierQuery;
+                // The update changes the row only while it still holds the value read, so of two
+                // callers that read the same value only the first issues it.
+                var updateIdSql = UpdateNextIdentifierQuery + " and NextIdValue = :currentIdValue";
                 // The update runs with the security context set, while the preceding select does
                 // not. The write lock the update takes lasts until the enclosing transaction ends.
-                Int32 rows = ExecuteSQLQuery(session, updateIdSql, nhSession => nhSession.CreateSQLQuery(updateIdSql).SetInt32("nextIdValue", nextIdValue).SetString("tableName", tableIdentifier).ExecuteUpdate(), true);
-                // Exactly one row must change. An unknown table identifier gives 0 rows and is
-                // reported as GenerateIdentifierError.
+                Int32 rows = ExecuteSQLQuery(session, updateIdSql, nhSession => nhSession.CreateSQLQuery(updateIdSql).SetInt32("nextIdValue", nextIdValue).SetString("tableName", tableIdentifier).SetInt32("currentIdValue", nextIdValue - 1).ExecuteUpdate(), true);
+                // Exactly one row must change. An unknown table identifier, or a value another
+                // caller changed after it was read, gives 0 rows and is reported as
+                // GenerateIdentifierError.
                 if (rows != 1)
                 {
                     throw new Exception(String.Format("Failed to increment the ID for {0}", tableIdentifier));
@@ -2712,9 +2715,11 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
                     mClass.AddMappedProperty(mProperty);
                 }
 
-                // Hashtable.Add throws if two threads build the same class at once, because there
-                // is no lock around the check and the add.
-                _mappedClasses.Add(className,mClass);
+                // Two threads building the same class at once both store it, one at a time.
+                lock (_mappedClasses.SyncRoot)
+                {
+                    _mappedClasses[className] = mClass;
+                }
             }
 
             return mClass;

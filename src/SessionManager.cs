@@ -204,9 +204,9 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl {
                 foreach (PersistentClass c in _configuration.ClassMappings) {
                     if (c.MappedClass.FullName.Equals(className)) {
                         pclass = c;
-                        // Two threads missing at once can both reach Add for the same name, and
-                        // the second Add throws on the duplicate key.
-                        _persistentClasses.Add(className, c);
+                        // Two threads missing at once both store the same mapping; the second
+                        // replaces the first instead of failing on the duplicate key.
+                        _persistentClasses[className] = c;
                         break;
                     }
                 }

@@ -174,8 +174,10 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
                     // then throws, which surfaces as CommitTransactionError.
                     nt = (NHibernate.ITransaction)_transactions[t.TransactionObject];
                     nt.Commit();
-                    // The entry is removed only after a successful commit; if Commit throws, the
-                    // transaction stays in the table and the session keeps it as current.
+                    // The entry is removed only after a successful commit, which the handle
+                    // keeps; if Commit throws, the transaction stays in the table and the session
+                    // keeps it as current.
+                    t.WasCommitted = true;
                     _transactions.Remove(t.TransactionObject);
                     if (t.DBSession != null)
                     {
@@ -257,12 +259,20 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
                             }
                         }
 
-                        if (!transactionHasBeenDisposed)
+                        // The entry is removed even when the rollback throws; the handle keeps a
+                        // successful rollback.
+                        try
                         {
-                            nt.Rollback();
+                            if (!transactionHasBeenDisposed)
+                            {
+                                nt.Rollback();
+                            }
+                            t.WasRolledBack = true;
                         }
-
-                        _transactions.Remove(t.TransactionObject);
+                        finally
+                        {
+                            _transactions.Remove(t.TransactionObject);
+                        }
                     }
                 }
 			}
@@ -312,10 +322,9 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
             {
                 lock (_transactionsManagementLock)
                 {
-                    // A handle that is no longer stored gives false, so after a successful commit,
-                    // which removes the entry, this does not return true.
+                    // A commit through this class removes the entry, so the handle answers for it.
                     NHibernate.ITransaction trans = _transactions[t.TransactionObject] as NHibernate.ITransaction;
-                    committed = (trans != null) && trans.WasCommitted;
+                    committed = t.WasCommitted || ((trans != null) && trans.WasCommitted);
                 }
             }
             catch (Exception e)
@@ -341,10 +350,9 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
             {
                 lock (_transactionsManagementLock)
                 {
-                    // RollbackTransaction removes the entry, so a handle that has been rolled back
-                    // through this class reads as false here.
+                    // RollbackTransaction removes the entry, so the handle answers for it.
                     nt = _transactions[t.TransactionObject] as NHibernate.ITransaction;
-                    rolledback = (nt != null) && nt.WasRolledBack;
+                    rolledback = t.WasRolledBack || ((nt != null) && nt.WasRolledBack);
                 }
             }
             catch (Exception e)

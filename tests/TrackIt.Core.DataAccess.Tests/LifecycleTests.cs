@@ -175,6 +175,7 @@ namespace TrackIt.Core.DataAccess.Tests
                 Assert.Equal(Value(settings, "ConnectionInformation/Default/ConnectionString"), (string)second.GetConfigProperty("connection.connection_string"));
                 first.SetConfigProperty("probe", "first");
                 Assert.Equal(strategy == "Singleton" ? "first" : null, (string)second.GetConfigProperty("probe"));
+                Assert.Equal(strategy, CreationStrategyOf(second));
             }
         }
 
@@ -218,6 +219,14 @@ namespace TrackIt.Core.DataAccess.Tests
         private static object InterceptorOf(object dal)
         {
             return dal.GetType().GetField("_interceptor", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dal);
+        }
+
+        /// <summary>The creation strategy stamped on the implementation behind a DataAccessLocal.</summary>
+        private static string CreationStrategyOf(object dal)
+        {
+            object secure = ((dynamic)InterceptorOf(dal)).SecureDelegator;
+            object implementation = secure.GetType().GetField("impl", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(secure);
+            return implementation.GetType().GetProperty("CreationStrategyType").GetValue(implementation).ToString();
         }
 
         private static XElement Element(XDocument settings, string path)

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Diagnostics;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using TrackIt.Core.DataAccess.NHibernateDataAccessImpl;
@@ -79,6 +80,7 @@ namespace TrackIt.Core.DataAccess.Tests
             using (GrowableDBConnectionPool pool = NewPool(1, BlockMode.Blocking))
             {
                 pool.Get();
+                pool.Return(pool.Get(ComponentFixture.ConnectionString));      // a one-time connection closed: still full
                 var watch = Stopwatch.StartNew();
                 var timeout = Assert.Throws<DBConnectionUnavailableException>(() => pool.Get());
                 Assert.Equal(DataAccessErrorCode.BlockingModeTimeoutError, timeout.ErrorCode);
@@ -117,6 +119,11 @@ namespace TrackIt.Core.DataAccess.Tests
                 Assert.Equal(1, pool.ConnectionsCount);
                 Assert.Equal(ConnectionState.Closed, idleConnection.State);
                 Assert.Equal(ConnectionState.Open, pool.GetConnection(busy).State);   // in use: no timer
+
+                // An expiry whose timer fired just before its connection was taken again leaves it alone.
+                pool.GetType().GetMethod("DBConnectionHasExpired", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(pool, new object[] { busy, new DBConnectionExpirationEventArgs(200) });
+                Assert.Equal(ConnectionState.Open, pool.GetConnection(busy).State);
             }
         }
 

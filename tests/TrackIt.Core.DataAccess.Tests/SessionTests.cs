@@ -129,6 +129,31 @@ namespace TrackIt.Core.DataAccess.Tests
             _dal.CloseSession(s);
         }
 
+        [Fact]
+        public void Connect_FailingToSetTheContext_GivesItsConnectionBackOnce()
+        {
+            // Credentials without a token: the security procedure refuses them after Connect took a connection.
+            DBSession failed = _dal.OpenSession(new SecurityCredentials(null), false, ConnectionType.Disconnected);
+            var e = Assert.ThrowsAny<DataAccessException>(() => _dal.Connect(failed));
+            Assert.Equal(DataAccessErrorCode.SetCredentialError, e.ErrorCode);
+            DBSession holder = _dal.OpenSession(User());
+            DBSession next = null;
+            try
+            {
+                _dal.CloseSession(failed, false);
+                next = _dal.OpenSession(User());
+                Assert.NotSame(_dal.GetConnection(holder), _dal.GetConnection(next));
+            }
+            finally
+            {
+                _dal.CloseSession(holder, false);
+                if (next != null)
+                {
+                    _dal.CloseSession(next, false);
+                }
+            }
+        }
+
         [Theory]
         [InlineData(true)]
         [InlineData(false)]

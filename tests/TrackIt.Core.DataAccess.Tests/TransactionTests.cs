@@ -1,6 +1,11 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Data;
+using System.Threading.Tasks;
+using NHibernate;
+using NHibernate.Dialect;
+using NHibernate.Id;
 using TrackIt.Core.DataAccess.NHibernateDataAccessImpl;
 using Xunit;
 
@@ -58,10 +63,10 @@ namespace TrackIt.Core.DataAccess.Tests
 
                 Assert.Null(s.CurrentTransaction);
                 Assert.Equal(1, CountByName(other, item.Name));
-                // The handle is dropped on commit: no longer valid nor reported as committed, and
+                // The handle is dropped on commit: no longer valid but reported as committed, and
                 // committing it again fails.
                 Assert.False(_dal.IsValidTransaction(t));
-                Assert.False(_dal.WasTransactionCommitted(t));
+                Assert.True(_dal.WasTransactionCommitted(t));
                 var e = Assert.ThrowsAny<DataAccessException>(() => _dal.CommitTransaction(t));
                 Assert.Equal(DataAccessErrorCode.CommitTransactionError, e.ErrorCode);
             }
@@ -102,7 +107,7 @@ namespace TrackIt.Core.DataAccess.Tests
 
                 Assert.Null(s.CurrentTransaction);
                 Assert.False(_dal.IsValidTransaction(t));
-                Assert.False(_dal.WasTransactionRolledBack(t));
+                Assert.True(_dal.WasTransactionRolledBack(t));
                 Assert.Equal(0L, Convert.ToInt64(_fixture.Sql("select count(*) from TestItem where Name = @n", ("@n", dropped.Name))));
                 Assert.Equal(5, Convert.ToInt32(_fixture.Sql("select Amount from TestItem where Name = @n", ("@n", kept.Name))));
                 Assert.Equal(0L, Convert.ToInt64(_fixture.Sql("select count(*) from TI_DbChangeLogTransaction where PrincipalName = @p", ("@p", principal))));
@@ -159,6 +164,80 @@ namespace TrackIt.Core.DataAccess.Tests
                 var e = Assert.ThrowsAny<DataAccessException>(() => _dal.GetNextGeneratedId(s, "NO-" + key));
                 Assert.Equal(DataAccessErrorCode.GenerateIdentifierError, e.ErrorCode);
                 Assert.Null(IdRow("NO-" + key));
+            }
+            finally
+            {
+                _dal.CloseSession(s, false);
+            }
+        }
+
+        [Fact]
+        public void GetNextGeneratedId_ASecondCallerThatReadTheSameValue_DoesNotIssueItAgain()
+        {
+            string key = "ID-" + Guid.NewGuid().ToString("N");
+            _fixture.Sql("insert into TI_IdGenerator (TableName, NextIdValue) values (@k, 41)", ("@k", key));
+            DBSession first = _dal.OpenSession(_fixture.Credentials);
+            DBSession second = _dal.OpenSession(_fixture.Credentials);
+            try
+            {
+                DBTransaction t = _dal.BeginTransaction(first);
+                Assert.Equal(42, _dal.GetNextGeneratedId(first, key));
+                // The second caller reads 41 and waits for the first caller's uncommitted update.
+                Task<int> late = Task.Factory.StartNew(() => _dal.GetNextGeneratedId(second, key), TaskCreationOptions.LongRunning);
+                Assert.False(late.Wait(500));
+                _dal.CommitTransaction(t);
+
+                // It finds its value taken, or (had it read after the commit) issues 43: never 42 again.
+                int lateId = 42;
+                var e = Record.Exception(() => lateId = late.GetAwaiter().GetResult());
+                Assert.True(e == null ? lateId == 43 : ((DataAccessException)e).ErrorCode == DataAccessErrorCode.GenerateIdentifierError);
+                Assert.Equal(e == null ? 43 : 42, Convert.ToInt32(IdRow(key)));
+            }
+            finally
+            {
+                _dal.CloseSession(first, false);
+                _dal.CloseSession(second, false);
+            }
+        }
+
+        [Fact]
+        public void IdGenerator_SchemaStatementsAddTheKeysRowToTheIdTable()
+        {
+            var dialect = new MsSql2000Dialect();
+            string key = "SCHEMA" + Guid.NewGuid().ToString("N").ToUpperInvariant();
+            var generator = new IdGenerator();
+            generator.Configure(NHibernateUtil.Int32, new Dictionary<string, string> { { IdGenerator.TableName, key } }, dialect);
+
+            // The shared id table exists already: only the key's row is added.
+            foreach (string sql in generator.SqlCreateStrings(dialect))
+            {
+                _fixture.Sql(sql);
+            }
+            Assert.Equal(1, Convert.ToInt32(IdRow(key)));
+            Assert.Contains("TI_IdGenerator", Assert.Single(generator.SqlDropString(dialect)));
+            DBSession s = _dal.OpenSession(_fixture.Credentials);
+            try
+            {
+                Assert.Equal(2, _dal.GetNextGeneratedId(s, key));
+            }
+            finally
+            {
+                _dal.CloseSession(s, false);
+            }
+        }
+
+        [Fact]
+        public void IdGenerator_AKeyWithoutRow_FailsAndLeavesItsConnectionFreeForTheNextId()
+        {
+            var generator = new IdGenerator();
+            generator.Configure(NHibernateUtil.Int32, new Dictionary<string, string> { { IdGenerator.TableName, "NO-" + Guid.NewGuid().ToString("N") } }, new MsSql2000Dialect());
+            Assert.Throws<IdentifierGenerationException>(() => generator.Generate(null, null));
+
+            int before = Convert.ToInt32(IdRow("TESTITEM"));
+            DBSession s = _dal.OpenSession(_fixture.Credentials);
+            try
+            {
+                Assert.Equal(before + 1, (int)_dal.CreateObject(s, NewItem()));
             }
             finally
             {

@@ -25,5 +25,11 @@ namespace TrackIt.Core.DataAccess
         {
             get { return _session; }
         }
+
+        /// <summary>True once TransactionManager has committed the transaction.</summary>
+        internal bool WasCommitted { get; set; }
+
+        /// <summary>True once TransactionManager has rolled the transaction back.</summary>
+        internal bool WasRolledBack { get; set; }
     }
 }
