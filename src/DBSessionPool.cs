@@ -397,8 +397,14 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl {
 					    session.ChildSessions.ForEach((DBSession childSession) => {
 						    Log.Debug(" - child session: {0}", childSession.GetHashCode());
 						    ISession childISession = GetSession(childSession);
-						    if (childISession != null) { if (performFlush) { childISession.Flush(); } childISession.Dispose(); }
-						    _sessions.Remove(childSession.SessionKey); _sessionWrappers.Remove(childSession);
+						    if (childISession != null) {
+							    if (performFlush) {
+								    childISession.Flush();
+							    }
+							    childISession.Dispose();
+						    }
+						    _sessions.Remove(childSession.SessionKey);
+						    _sessionWrappers.Remove(childSession);
 					    });
 					    s.Close();
 					    s.Dispose();

@@ -4338,7 +4338,8 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
         private NHibernateDataAccessImpl GetImplementationInstance()
         {
             // innerInstance stays null unless this call is the one that ran the singleton set-up.
-            // Every returned instance gets the configured strategy type stamped on it.
+            // strategyType, the one the embedded configuration file gives, is stamped on every
+            // returned instance.
             NHibernateDataAccessImpl innerInstance = null;
             InstanceCreationStrategyType strategyType
                 = ConfigurationManager.DeploymentSpec.InstanceCreationStrategy;
@@ -4359,12 +4360,6 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
                         // as specified in our embedded configuration file.
                         ImplementationClassName
                             = ConfigurationManager.DeploymentSpec.ImplementationClass;
-
-                        // Determine the strategy to be used in creating our 
-                        // implementation instance as specified in our embedded 
-                        // configuration file.
-                        strategyType =
-                            ConfigurationManager.DeploymentSpec.InstanceCreationStrategy;
 
                         // Get the RAMP framework configuration section.
                         ConfigurationSection rampFrameworkConfigurationSection =

@@ -325,7 +325,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
                                 // modify _dbConnectionWrappers while it enumerates it. Its idle
                                 // timer is stopped and the closed IDbConnection disposed.
                                 closedDBConnection.StopExpirationTimer();
-                                (_connections[closedDBConnection.Connection] as IDbConnection)?.Dispose();
+                                GetConnection(closedDBConnection)?.Dispose();
                                 _connections.Remove(closedDBConnection.Connection);
                                 _dbConnectionWrappers.Remove(closedDBConnection);
                             }
