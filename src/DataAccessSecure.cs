@@ -491,10 +491,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
         public object ExecuteProcedure(SecurityCredentials credentials, string name, string returnParameterName,
 		    IList parameters)
         {
-            // Cast to the base DataAccess type, so this overload calls the credentials-based
-            // ExecuteProcedure as DataAccess declares it, not through any other overload
-            // NHibernateDataAccessImpl may add.
-            return ((DataAccess)this.impl).ExecuteProcedure(credentials, name, returnParameterName, parameters);
+            return this.impl.ExecuteProcedure(credentials, name, returnParameterName, parameters);
         }
 
 	    /// <summary>

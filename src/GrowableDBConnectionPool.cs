@@ -199,7 +199,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
         /// <returns></returns>
         public DBConnection Get()
         {
-            return Get(_blockMode, (string)null);
+            return Get(_blockMode, null);
         }
 
         /// <summary>

@@ -149,7 +149,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
                 ISession session = SessionManager.GetSession(s);
                 if (session == null)
                 {
-                    throw new DBSessionException((ErrorCode)TrackIt.Core.DataAccess.DataAccessErrorCode.DBSessionWasClosedError);
+                    throw new DBSessionException(TrackIt.Core.DataAccess.DataAccessErrorCode.DBSessionWasClosedError);
                 }
                 returnObject = session.Save(o);
                 SetDBSession(o,s);
@@ -158,7 +158,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
             {
                 // The id in the error comes from the object's private _id field. It is 0 when that
                 // field is absent or cannot be converted.
-                throw new ProviderException(e, (ErrorCode)DataAccessErrorCode.UnknownProviderError, GetIdValue(o));
+                throw new ProviderException(e, DataAccessErrorCode.UnknownProviderError, GetIdValue(o));
             }
             catch (InvalidSessionException)
             {
@@ -167,7 +167,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
             catch (Exception e)
             {
                 CheckForSecurityException(e);
-                throw new DataAccessException(e, (ErrorCode)DataAccessErrorCode.UnknownDataAccessError);
+                throw new DataAccessException(e, DataAccessErrorCode.UnknownDataAccessError);
             }
             return returnObject;
         }
@@ -218,7 +218,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
                 ISession session = SessionManager.GetSession(s);
                 if (session == null)
                 {
-                    throw new DBSessionException((ErrorCode)TrackIt.Core.DataAccess.DataAccessErrorCode.DBSessionWasClosedError);
+                    throw new DBSessionException(TrackIt.Core.DataAccess.DataAccessErrorCode.DBSessionWasClosedError);
                 }
                 var ID = session.Save(o);
                 // Load after Save returns the instance already in the session, so the result is
@@ -228,7 +228,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
             }
             catch (NHibernate.HibernateException e)
             {
-                throw new ProviderException(e, (ErrorCode)DataAccessErrorCode.UnknownProviderError, GetIdValue(o));
+                throw new ProviderException(e, DataAccessErrorCode.UnknownProviderError, GetIdValue(o));
             }
             catch (InvalidSessionException)
             {
@@ -237,7 +237,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
             catch (Exception e)
             {
                 CheckForSecurityException(e);
-                throw new DataAccessException(e, (ErrorCode)DataAccessErrorCode.UnknownDataAccessError);
+                throw new DataAccessException(e, DataAccessErrorCode.UnknownDataAccessError);
             }
             return returnObject;
         }
@@ -285,7 +285,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
                 ISession session = SessionManager.GetSession(s);
                 if (session == null)
                 {
-                    throw new DBSessionException((ErrorCode)TrackIt.Core.DataAccess.DataAccessErrorCode.DBSessionWasClosedError);
+                    throw new DBSessionException(TrackIt.Core.DataAccess.DataAccessErrorCode.DBSessionWasClosedError);
                 }
                 // SaveOrUpdate inserts transient objects and updates detached ones, whereas Update
                 // would fail for an object not yet in the database.
@@ -296,7 +296,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
             }
             catch (HibernateException e)
             {
-                throw new ProviderException(e, (ErrorCode)DataAccessErrorCode.UnknownProviderError, GetIdValue(o));
+                throw new ProviderException(e, DataAccessErrorCode.UnknownProviderError, GetIdValue(o));
             }
             catch (InvalidSessionException)
             {
@@ -305,7 +305,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
             catch (Exception e)
             {
                 CheckForSecurityException(e);
-                throw new DataAccessException(e, (ErrorCode)DataAccessErrorCode.UnknownDataAccessError);
+                throw new DataAccessException(e, DataAccessErrorCode.UnknownDataAccessError);
             }
         }
 
@@ -414,7 +414,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
                 ISession session = SessionManager.GetSession(s);
                 if (session == null)
                 {
-                    throw new DBSessionException((ErrorCode)TrackIt.Core.DataAccess.DataAccessErrorCode.DBSessionWasClosedError);
+                    throw new DBSessionException(TrackIt.Core.DataAccess.DataAccessErrorCode.DBSessionWasClosedError);
                 }
                 // Load can return an uninitialised proxy; it is initialised here, so an id that
                 // does not exist ends in ObjectNotFoundException and the object stays usable once
@@ -430,7 +430,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
                     // not a no-op.
                     if (!(retrievedObject is ILockableObject))
                     {
-                        throw new PessimisticLockException((ErrorCode)DataAccessErrorCode.PessimisticLockError,
+                        throw new PessimisticLockException(DataAccessErrorCode.PessimisticLockError,
                             type.ToString(), id);
                     }
                     ILockableObject lockedObject = (ILockableObject)retrievedObject;
@@ -459,7 +459,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
                         catch (HibernateException e)
                         {
                             Log.Error(e.Message + ":Error attempting to lock object: " + type.FullName + ":" + id);
-                            throw new DataAccessException((ErrorCode)DataAccessErrorCode.PessimisticLockError, type.ToString(), id);
+                            throw new DataAccessException(DataAccessErrorCode.PessimisticLockError, type.ToString(), id);
                         }
                     }
                 }
@@ -467,12 +467,12 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
             catch (NHibernate.ObjectNotFoundException e)
             {
 				
-                throw new ObjectNotFoundException(e, (ErrorCode)DataAccessErrorCode.NoObjectFoundError);
+                throw new ObjectNotFoundException(e, DataAccessErrorCode.NoObjectFoundError);
             }
             catch (NHibernate.HibernateException e)
             {
 				
-                throw new ProviderException(e, (ErrorCode)DataAccessErrorCode.UnknownProviderError, id);
+                throw new ProviderException(e, DataAccessErrorCode.UnknownProviderError, id);
             }
             catch (InvalidSessionException)
             {
@@ -482,7 +482,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
             catch (Exception e)
             {
                 CheckForSecurityException(e);	
-                throw new DataAccessException(e, (ErrorCode)DataAccessErrorCode.UnknownDataAccessError);
+                throw new DataAccessException(e, DataAccessErrorCode.UnknownDataAccessError);
             }
 
 			
@@ -504,14 +504,14 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
                 ISession session = SessionManager.GetSession(s);
                 if (session == null)
                 {
-                    throw new DBSessionException((ErrorCode)TrackIt.Core.DataAccess.DataAccessErrorCode.DBSessionWasClosedError);
+                    throw new DBSessionException(TrackIt.Core.DataAccess.DataAccessErrorCode.DBSessionWasClosedError);
                 }
                 session.Refresh(o);
                 SetDBSession(o, s);
             }
             catch (HibernateException e)
             {
-                throw new ProviderException(e, (ErrorCode)DataAccessErrorCode.UnknownProviderError, GetIdValue(o));
+                throw new ProviderException(e, DataAccessErrorCode.UnknownProviderError, GetIdValue(o));
             }
             catch (InvalidSessionException)
             {
@@ -520,7 +520,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
             catch (Exception e)
             {
                 CheckForSecurityException(e);
-                throw new DataAccessException(e, (ErrorCode)DataAccessErrorCode.UnknownDataAccessError);
+                throw new DataAccessException(e, DataAccessErrorCode.UnknownDataAccessError);
             }
         }
 
@@ -568,14 +568,14 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
                 ISession session = SessionManager.GetSession(s);
                 if (session == null)
                 {
-                    throw new DBSessionException((ErrorCode)TrackIt.Core.DataAccess.DataAccessErrorCode.DBSessionWasClosedError);
+                    throw new DBSessionException(TrackIt.Core.DataAccess.DataAccessErrorCode.DBSessionWasClosedError);
                 }
                 // The object is loaded and unlocked whatever the current lock holder is; the
                 // identifier is not compared.
                 object retrievedObject = session.Load(type, id);
                 if (!(retrievedObject is ILockableObject))
                 {
-                    throw new PessimisticLockException((ErrorCode)DataAccessErrorCode.PessimisticLockError,
+                    throw new PessimisticLockException(DataAccessErrorCode.PessimisticLockError,
                         type.ToString(), id);
                 }
                 ILockableObject objectToUnlock = (ILockableObject) retrievedObject;
@@ -590,7 +590,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
             }
             catch (NHibernate.HibernateException e)
             {
-                throw new ProviderException(e, (ErrorCode)DataAccessErrorCode.UnknownProviderError, id);
+                throw new ProviderException(e, DataAccessErrorCode.UnknownProviderError, id);
             }
             catch (InvalidSessionException)
             {
@@ -599,7 +599,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
             catch (Exception e)
             {
                 CheckForSecurityException(e);
-                throw new DataAccessException(e, (ErrorCode)DataAccessErrorCode.UnknownDataAccessError);
+                throw new DataAccessException(e, DataAccessErrorCode.UnknownDataAccessError);
             }
         }
 
@@ -828,7 +828,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
                 ISession session = SessionManager.GetSession(s);
                 if (session == null)
                 {
-                    throw new DBSessionException((ErrorCode)TrackIt.Core.DataAccess.DataAccessErrorCode.DBSessionWasClosedError);
+                    throw new DBSessionException(TrackIt.Core.DataAccess.DataAccessErrorCode.DBSessionWasClosedError);
                 }
                 ICriteria iCriteria = session.CreateCriteria(type);
                 // The query cache is used only when caching was configured at initialisation and
@@ -847,7 +847,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
                         {
                             // A filter that converts to null aborts the whole query with
                             // InvalidFilterParameter rather than being silently dropped.
-                            throw new DataAccessException((ErrorCode)DataAccessErrorCode.InvalidFilterParameter);
+                            throw new DataAccessException(DataAccessErrorCode.InvalidFilterParameter);
                         }
                         iCriteria.Add(criterion);
                     }
@@ -894,7 +894,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
             }
             catch (HibernateException e)
             {
-                throw new ProviderException(e, (ErrorCode)DataAccessErrorCode.UnknownProviderError);
+                throw new ProviderException(e, DataAccessErrorCode.UnknownProviderError);
             }
             catch (InvalidSessionException)
             {
@@ -903,7 +903,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
             catch (Exception e)
             {
                 CheckForSecurityException(e);
-                throw new DataAccessException(e, (ErrorCode)DataAccessErrorCode.UnknownDataAccessError);
+                throw new DataAccessException(e, DataAccessErrorCode.UnknownDataAccessError);
             }			
 			return retrievedObjects;
         }
@@ -1022,14 +1022,14 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
                 ISession session = SessionManager.GetSession(s);
                 if (session == null)
                 {
-                    throw new DBSessionException((ErrorCode)TrackIt.Core.DataAccess.DataAccessErrorCode.DBSessionWasClosedError);
+                    throw new DBSessionException(TrackIt.Core.DataAccess.DataAccessErrorCode.DBSessionWasClosedError);
                 }
                 session.Update(o);
                 SetDBSession(o, s);
             }
             catch (HibernateException e)
             {
-                throw new ProviderException(e, (ErrorCode)DataAccessErrorCode.UnknownProviderError, GetIdValue(o));
+                throw new ProviderException(e, DataAccessErrorCode.UnknownProviderError, GetIdValue(o));
             }
             catch (InvalidSessionException)
             {
@@ -1038,7 +1038,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
             catch (Exception e)
             {
                 CheckForSecurityException(e);
-                throw new DataAccessException(e, (ErrorCode)DataAccessErrorCode.UnknownDataAccessError);
+                throw new DataAccessException(e, DataAccessErrorCode.UnknownDataAccessError);
             }
         }
 
@@ -1322,7 +1322,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
                 // any command is built.
                 if (session == null || !session.IsOpen)
                 {
-                    throw new DBSessionException((ErrorCode)TrackIt.Core.DataAccess.DataAccessErrorCode.DBSessionWasClosedError);
+                    throw new DBSessionException(TrackIt.Core.DataAccess.DataAccessErrorCode.DBSessionWasClosedError);
                 }
 
                 // The security context is pushed onto the connection before the query runs, so
@@ -1351,7 +1351,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
                     }
                 }
 
-                throw new ProviderException(e, (ErrorCode)DataAccessErrorCode.UnknownProviderError);
+                throw new ProviderException(e, DataAccessErrorCode.UnknownProviderError);
             }
             catch (InvalidSessionException)
             {
@@ -1360,7 +1360,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
             catch (Exception e)
             {
                 CheckForSecurityException(e);
-                throw new DataAccessException(e, (ErrorCode)DataAccessErrorCode.UnknownDataAccessError);
+                throw new DataAccessException(e, DataAccessErrorCode.UnknownDataAccessError);
             }
         }
 
@@ -1489,7 +1489,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
                 ISession session = SessionManager.GetSession(s);
                 if (session == null)
                 {
-                    throw new DBSessionException((ErrorCode)TrackIt.Core.DataAccess.DataAccessErrorCode.DBSessionWasClosedError);
+                    throw new DBSessionException(TrackIt.Core.DataAccess.DataAccessErrorCode.DBSessionWasClosedError);
                 }
                 // The object is deleted as passed. Delete is scheduled and is executed at the next
                 // flush or commit.
@@ -1497,7 +1497,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
             }
             catch (HibernateException e)
             {
-                throw new ProviderException(e, (ErrorCode)DataAccessErrorCode.UnknownProviderError, GetIdValue(o));
+                throw new ProviderException(e, DataAccessErrorCode.UnknownProviderError, GetIdValue(o));
             }
             catch (InvalidSessionException)
             {
@@ -1506,7 +1506,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
             catch (Exception e)
             {
                 CheckForSecurityException(e);
-                throw new DataAccessException(e, (ErrorCode)DataAccessErrorCode.UnknownDataAccessError);
+                throw new DataAccessException(e, DataAccessErrorCode.UnknownDataAccessError);
             }
         }
 
@@ -1554,14 +1554,14 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
                 ISession session = SessionManager.GetSession(s);
                 if (session == null)
                 {
-                    throw new DBSessionException((ErrorCode)TrackIt.Core.DataAccess.DataAccessErrorCode.DBSessionWasClosedError);
+                    throw new DBSessionException(TrackIt.Core.DataAccess.DataAccessErrorCode.DBSessionWasClosedError);
                 }
                 // The string is passed as an HQL query whose matching objects are deleted.
                 session.Delete(hql);
             }
             catch (HibernateException e)
             {
-                throw new ProviderException(e, (ErrorCode)DataAccessErrorCode.UnknownProviderError);
+                throw new ProviderException(e, DataAccessErrorCode.UnknownProviderError);
             }
             catch (InvalidSessionException)
             {
@@ -1570,7 +1570,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
             catch (Exception e)
             {
                 CheckForSecurityException(e);
-                throw new DataAccessException(e, (ErrorCode)DataAccessErrorCode.UnknownDataAccessError);
+                throw new DataAccessException(e, DataAccessErrorCode.UnknownDataAccessError);
             }
         }
 
@@ -1605,7 +1605,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
                 ISession session = SessionManager.GetSession(s);
                 if (session == null)
                 {
-                    throw new DBSessionException((ErrorCode)TrackIt.Core.DataAccess.DataAccessErrorCode.DBSessionWasClosedError);
+                    throw new DBSessionException(TrackIt.Core.DataAccess.DataAccessErrorCode.DBSessionWasClosedError);
                 }
                 // Merge returns a separate persistent instance and leaves the argument detached.
                 // Callers must keep using the returned object.
@@ -1614,7 +1614,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
             }
             catch (HibernateException e)
             {
-                throw new ProviderException(e, (ErrorCode)DataAccessErrorCode.UnknownProviderError, GetIdValue(o));
+                throw new ProviderException(e, DataAccessErrorCode.UnknownProviderError, GetIdValue(o));
             }
             catch (InvalidSessionException)
             {
@@ -1625,7 +1625,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
                 // Unlike most operations, Merge, Attach, Detach and Clear skip the security
                 // exception check, so security failures there surface as general data access
                 // errors.
-                throw new DataAccessException(e, (ErrorCode)DataAccessErrorCode.UnknownDataAccessError);
+                throw new DataAccessException(e, DataAccessErrorCode.UnknownDataAccessError);
             }
             return returnObject;
         }
@@ -1645,7 +1645,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
                 ISession session = SessionManager.GetSession(s);
                 if (session == null)
                 {
-                    throw new DBSessionException((ErrorCode)TrackIt.Core.DataAccess.DataAccessErrorCode.DBSessionWasClosedError);
+                    throw new DBSessionException(TrackIt.Core.DataAccess.DataAccessErrorCode.DBSessionWasClosedError);
                 }
                 // Locking with LockMode.None reattaches a detached object without a database round
                 // trip or version check. Its current state is taken as the persistent state.
@@ -1654,7 +1654,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
             }
             catch (HibernateException e)
             {
-                throw new ProviderException(e, (ErrorCode)DataAccessErrorCode.UnknownProviderError, GetIdValue(o));
+                throw new ProviderException(e, DataAccessErrorCode.UnknownProviderError, GetIdValue(o));
             }
             catch (InvalidSessionException)
             {
@@ -1662,7 +1662,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
             }
             catch (Exception e)
             {
-                throw new DataAccessException(e, (ErrorCode)DataAccessErrorCode.UnknownDataAccessError);
+                throw new DataAccessException(e, DataAccessErrorCode.UnknownDataAccessError);
             }
         }
 
@@ -1681,7 +1681,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
                 ISession session = SessionManager.GetSession(s);
                 if (session == null)
                 {
-                    throw new DBSessionException((ErrorCode)TrackIt.Core.DataAccess.DataAccessErrorCode.DBSessionWasClosedError);
+                    throw new DBSessionException(TrackIt.Core.DataAccess.DataAccessErrorCode.DBSessionWasClosedError);
                 }
                 // Objects are attached one by one. A failure part-way leaves the earlier ones
                 // attached to the session.
@@ -1693,7 +1693,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
             }
             catch (HibernateException e)
             {
-                throw new ProviderException(e, (ErrorCode)DataAccessErrorCode.UnknownProviderError);
+                throw new ProviderException(e, DataAccessErrorCode.UnknownProviderError);
             }
             catch (InvalidSessionException)
             {
@@ -1701,7 +1701,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
             }
             catch (Exception e)
             {
-                throw new DataAccessException(e, (ErrorCode)DataAccessErrorCode.UnknownDataAccessError);
+                throw new DataAccessException(e, DataAccessErrorCode.UnknownDataAccessError);
             }
         }
 
@@ -1720,13 +1720,13 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
                 ISession session = SessionManager.GetSession(s);
                 if (session == null)
                 {
-                    throw new DBSessionException((ErrorCode)TrackIt.Core.DataAccess.DataAccessErrorCode.DBSessionWasClosedError);
+                    throw new DBSessionException(TrackIt.Core.DataAccess.DataAccessErrorCode.DBSessionWasClosedError);
                 }
                 session.Evict(o);
             }
             catch (HibernateException e)
             {
-                throw new ProviderException(e, (ErrorCode)DataAccessErrorCode.UnknownProviderError, GetIdValue(o));
+                throw new ProviderException(e, DataAccessErrorCode.UnknownProviderError, GetIdValue(o));
             }
             catch (InvalidSessionException)
             {
@@ -1734,7 +1734,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
             }
             catch (Exception e)
             {
-                throw new DataAccessException(e, (ErrorCode)DataAccessErrorCode.UnknownDataAccessError);
+                throw new DataAccessException(e, DataAccessErrorCode.UnknownDataAccessError);
             }
         }
 
@@ -1753,7 +1753,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
                 ISession session = SessionManager.GetSession(s);
                 if (session == null)
                 {
-                    throw new DBSessionException((ErrorCode)TrackIt.Core.DataAccess.DataAccessErrorCode.DBSessionWasClosedError);
+                    throw new DBSessionException(TrackIt.Core.DataAccess.DataAccessErrorCode.DBSessionWasClosedError);
                 }
                 foreach (object o in objects)
                 {
@@ -1762,7 +1762,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
             }
             catch (HibernateException e)
             {
-                throw new ProviderException(e, (ErrorCode)DataAccessErrorCode.UnknownProviderError);
+                throw new ProviderException(e, DataAccessErrorCode.UnknownProviderError);
             }
             catch (InvalidSessionException)
             {
@@ -1770,7 +1770,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
             }
             catch (Exception e)
             {
-                throw new DataAccessException(e, (ErrorCode)DataAccessErrorCode.UnknownDataAccessError);
+                throw new DataAccessException(e, DataAccessErrorCode.UnknownDataAccessError);
             }
         }
 
@@ -1788,13 +1788,13 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
                 ISession session = SessionManager.GetSession(s);
                 if (session == null)
                 {
-                    throw new DBSessionException((ErrorCode)TrackIt.Core.DataAccess.DataAccessErrorCode.DBSessionWasClosedError);
+                    throw new DBSessionException(TrackIt.Core.DataAccess.DataAccessErrorCode.DBSessionWasClosedError);
                 }
                 session.Clear();
             }
             catch (HibernateException e)
             {
-                throw new ProviderException(e, (ErrorCode)DataAccessErrorCode.UnknownProviderError);
+                throw new ProviderException(e, DataAccessErrorCode.UnknownProviderError);
             }
             catch (InvalidSessionException)
             {
@@ -1802,7 +1802,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
             }
             catch (Exception e)
             {
-                throw new DataAccessException(e, (ErrorCode)DataAccessErrorCode.UnknownDataAccessError);
+                throw new DataAccessException(e, DataAccessErrorCode.UnknownDataAccessError);
             }
         }
 
@@ -2016,7 +2016,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
                 ISession session = SessionManager.GetSession(s);
                 if (session == null)
                 {
-                    throw new DBSessionException((ErrorCode)TrackIt.Core.DataAccess.DataAccessErrorCode.DBSessionWasClosedError);
+                    throw new DBSessionException(TrackIt.Core.DataAccess.DataAccessErrorCode.DBSessionWasClosedError);
                 }
                 IQuery query = session.CreateQuery(queryString);
                 // Unlike RetrieveObjects, this follows the session flag only and ignores whether a
@@ -2051,7 +2051,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
             }
             catch (HibernateException e)
             {
-                throw new ProviderException(e, (ErrorCode)DataAccessErrorCode.UnknownProviderError);
+                throw new ProviderException(e, DataAccessErrorCode.UnknownProviderError);
             }
             catch (InvalidSessionException)
             {
@@ -2060,7 +2060,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
             catch (Exception e)
             {
                 CheckForSecurityException(e);
-                throw new DataAccessException(e, (ErrorCode)DataAccessErrorCode.UnknownDataAccessError);
+                throw new DataAccessException(e, DataAccessErrorCode.UnknownDataAccessError);
             }
             return retVal;
         }
@@ -2115,7 +2115,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
                 ISession session = SessionManager.GetSession(s);
                 if (session == null)
                 {
-                    throw new DBSessionException((ErrorCode)TrackIt.Core.DataAccess.DataAccessErrorCode.DBSessionWasClosedError);
+                    throw new DBSessionException(TrackIt.Core.DataAccess.DataAccessErrorCode.DBSessionWasClosedError);
                 }
                 IQuery query = session.GetNamedQuery(queryName);
 				query.SetCacheable(s.UseProviderCachingForQueries);
@@ -2154,7 +2154,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
             }
             catch (HibernateException e)
             {
-                throw new ProviderException(e, (ErrorCode)DataAccessErrorCode.UnknownProviderError);
+                throw new ProviderException(e, DataAccessErrorCode.UnknownProviderError);
             }
             catch (InvalidSessionException)
             {
@@ -2166,7 +2166,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
                 // lines for the same session object.
                 Log.Error("Session ID: {0}", s.GetHashCode());
                 CheckForSecurityException(e);
-                throw new DataAccessException(e, (ErrorCode)DataAccessErrorCode.UnknownDataAccessError);
+                throw new DataAccessException(e, DataAccessErrorCode.UnknownDataAccessError);
             }
             return retVal;
         }
@@ -2222,7 +2222,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
                 // Every failure, including a missing row or a null NextIdValue, is logged and
                 // rethrown as GenerateIdentifierError, with the original exception kept only in
                 // the log.
-                throw new DataAccessException((ErrorCode)DataAccessErrorCode.GenerateIdentifierError, tableIdentifier);
+                throw new DataAccessException(DataAccessErrorCode.GenerateIdentifierError, tableIdentifier);
             }
         }
         #endregion
@@ -2498,7 +2498,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
             var session = SessionManager.GetSession(s);
             if (session == null)
             {
-                throw new DBSessionException((ErrorCode)TrackIt.Core.DataAccess.DataAccessErrorCode.DBSessionWasClosedError);
+                throw new DBSessionException(TrackIt.Core.DataAccess.DataAccessErrorCode.DBSessionWasClosedError);
             }
 
             var cmd = GetCommandForConnection(s, session.Connection);
@@ -2869,7 +2869,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
                 catch ( Exception e )
                 {
                     Log.Error(ErrorUtility.GetExceptionReport(e));
-                    throw new DataAccessException(e,(ErrorCode) DataAccessErrorCode.BeginAutoLogActivityError);  
+                    throw new DataAccessException(e,DataAccessErrorCode.BeginAutoLogActivityError);  
                 }
             }
         }
@@ -2913,7 +2913,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
             catch ( Exception e )
             {
                 // Unlike the begin call, the failure is not logged here before being wrapped.
-                throw new DataAccessException(e,(ErrorCode) DataAccessErrorCode.EndAutoLogActivityError);
+                throw new DataAccessException(e,DataAccessErrorCode.EndAutoLogActivityError);
             }
         }
 
@@ -3304,15 +3304,15 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
             }
             if (SecurityExceptionType.CreateException.Equals(ret))
             {
-                throw new CreateSecurityException(e, (ErrorCode)DataAccessErrorCode.CreateSecurityError);
+                throw new CreateSecurityException(e, DataAccessErrorCode.CreateSecurityError);
             }
             if (SecurityExceptionType.UpdateException.Equals(ret))
             {
-                throw new UpdateSecurityException(e, (ErrorCode)DataAccessErrorCode.UpdateSecurityError);
+                throw new UpdateSecurityException(e, DataAccessErrorCode.UpdateSecurityError);
             }
             if (SecurityExceptionType.DeleteException.Equals(ret))
             {
-                throw new DeleteSecurityException(e, (ErrorCode)DataAccessErrorCode.DeleteSecurityError);
+                throw new DeleteSecurityException(e, DataAccessErrorCode.DeleteSecurityError);
             }
         }
 
@@ -3476,7 +3476,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
                 default:
                     {
                         // An unknown parameter type aborts the query instead of being ignored.
-                        throw new DataAccessException((ErrorCode)DataAccessErrorCode.InvalidParameterTypeForFilterParameter);
+                        throw new DataAccessException(DataAccessErrorCode.InvalidParameterTypeForFilterParameter);
                     }
             }
 
@@ -3639,7 +3639,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
 			catch (Exception e)
 			{
 				Log.Fatal(ErrorUtility.GetExceptionReport(e));
-				throw new FrameworkException(e, (ErrorCode)DataAccessErrorCode.InitializationError);
+				throw new FrameworkException(e, DataAccessErrorCode.InitializationError);
 			}
 
 			Log.TraceOut(stopWatch);
@@ -3705,7 +3705,7 @@ namespace TrackIt.Core.DataAccess.NHibernateDataAccessImpl
 				}
 				else {
 					// A thread with no stored credentials gets an exception, not null.
-					throw new CredentialsNotInContextException((ErrorCode)CredentialsErrorCode.NoCredentialsInContext);
+					throw new CredentialsNotInContextException(CredentialsErrorCode.NoCredentialsInContext);
 				}
 			}
 		}
